@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class Target : MonoBehaviour
+{
+    private GameObject m_ball;
+
+    void Start()
+    {
+        // Find ball
+        m_ball = GameObject.Find("Ball");
+    }
+
+    void Update()
+    {
+    }
+
+    private void TriggerCallback(Collider other)
+    {
+        // Compares against the object named "Ball" that was found at Start.
+        if (other.gameObject == m_ball)
+        {
+            // call system
+            Singleton<SystemGame>.Instance.OnBallHitTarget(this);
+        }
+    }
+}
