@@ -106,8 +106,8 @@ public class CameraGame : MonoBehaviour
         {
             for (int i = 0; i < SystemPlayers.GetPlayers().Count; ++i)
             {
-                PlayerData p = SystemPlayers.GetPlayer(i);
-                GameObject obj = p.GetGameObject();
+                PlayerData playerData = SystemPlayers.GetPlayer(i);
+                GameObject obj = playerData.GetGameObject();
 
                 if (obj != null)
                 {

@@ -49,6 +49,7 @@ public class Effect : MonoBehaviour
     {
         m_animComponent = GetComponent<exSpriteAnimation>();
         m_spriteComponent = GetComponent<exSprite>();
+        InitialiseOrientation();
 
         if (m_alsoSpawn)
         {
@@ -154,8 +155,6 @@ public class Effect : MonoBehaviour
         bool bVerticalFlipped = ((angle >= -91.0f) && (angle <= 91.0f));
         bool bHFlipped = false;
         bool bVFlipped = false;
-        // This is never set true, so the sprite's own horizontal flip is cleared whenever flipping
-        // is allowed.
         bool bIsHFlipped = false;
         bool bIsVFlipped = false;
 
@@ -179,7 +178,7 @@ public class Effect : MonoBehaviour
             if (m_animationLeft)
             {
                 animClip = m_animationLeft;
-                bIsVFlipped = true;
+                bIsHFlipped = true;
             }
             else
             {

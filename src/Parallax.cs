@@ -21,7 +21,7 @@ public class Parallax : MonoBehaviour
 	{
 		// This picks up any movement of the object made by something else since the last frame and
 		// folds it into the base offset.
-		m_offsetPos += m_cachedPos - (Vector2)m_transform.position;
+		m_offsetPos += (Vector2)m_transform.position - m_cachedPos;
 		// The object follows the camera's movement since Start, scaled by the multiplier: 0 keeps
 		// it fixed in the world, and 1 moves it with the camera.
 		m_cachedPos = m_offsetPos +  ((Vector2)SystemGame.GetCamera().transform.position  - m_originalCameraPos  - m_offsetPos)*m_parralaxMultiplier ;

@@ -549,13 +549,14 @@ public class PlayerWelvavel : MonoBehaviour
 		Transform otherTransform = other.transform;
 		if (otherTransform.parent != null)
 		{
-			// Reset mech flags
+			// Reset mech flags, only when leaving a mech's own trigger
 			Mech mech = otherTransform.parent.GetComponent<Mech>();
-			// Any trigger with a parent clears the mech flags, including control and player
-			// triggers.
-			m_inMech = null;
-			m_inFriendlyMech = false;
-			m_inHostileMech = false;
+			if (mech != null)
+			{
+				m_inMech = null;
+				m_inFriendlyMech = false;
+				m_inHostileMech = false;
+			}
 		}
 	}
 	

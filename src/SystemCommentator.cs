@@ -39,7 +39,7 @@ public class SystemCommentator : Singleton<SystemCommentator>
 	{	
 		// pick the commentators
 		if(Comment.CommentTypePriorities[(int)commentType] == Comment.eCommentPriority.CPInterrupt
-			|| teamFocus != Comment.eCommentTeamFocus.CTFNull
+			|| teamFocus != Comment.eCommentTeamFocus.CTFBoth
 			|| commentType == Comment.eCommentType.CTGameIntro)
 		{
 			// always choose a play by play
@@ -158,8 +158,8 @@ public class SystemCommentator : Singleton<SystemCommentator>
 		{
 			if(m_commentQueue.Count > 0)
 			{
-				// After the sort, index 0 holds the lowest priority with the most time left.
-				Comment comment = m_commentQueue[0];
+				// After the sort, the last entry holds the highest priority with the least time left.
+				Comment comment = m_commentQueue[m_commentQueue.Count - 1];
 				PlayClip(comment);
 				m_commentQueue.Remove(comment);
 			}

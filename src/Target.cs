@@ -14,6 +14,11 @@ public class Target : MonoBehaviour
     {
     }
 
+    void OnTriggerEnter(Collider other)
+    {
+        TriggerCallback(other);
+    }
+
     private void TriggerCallback(Collider other)
     {
         // Compares against the object named "Ball" that was found at Start.

@@ -74,13 +74,6 @@ public class VelocitySound : MonoBehaviour
 		m_prevPos = m_transform.position;
 		m_prevVel = velocity;
 
-		// Update values
-		m_timeSincePlayed += Time.fixedDeltaTime;
-		for (int i = 0; i < m_data.Length; ++i)
-		{
-			m_timesSincePlayed[i] += Time.fixedDeltaTime;
-		}
-
 
 		// Check general minimum repeat
 		if (m_timeSincePlayed < m_minRepeatTime)
