@@ -65,7 +65,7 @@ public static class Program
         float[,] padValues = new float[s_pads.Length, Enum.GetValues(typeof(InputControlType)).Length];
         for (int i = 1; i < words.Length; ++i)
         {
-            string[] control = words[i].Split('.', '=');
+            string[] control = words[i].Split(new char[] { '.', '=' }, 3);
             KeyCode key;
             InputControlType type;
             int pad;
