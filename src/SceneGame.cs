@@ -102,6 +102,8 @@ public static class SceneGame
         player.AddComponent<Rigidbody>().useGravity = false;
         PlayerWelvavel welvavel = player.AddComponent<PlayerWelvavel>()
             .Set("m_gravity", 60.0f)
+            .Set("m_jumpMinHoldTime", 0.1f)
+            .Set("m_jumpMaxHoldTime", 0.4f)
             .Set("m_teleportEffectAppear", teleportIn)
             .Set("m_teleportEffectDisappear", teleportOut)
             .Set("m_teleportEffectEnemyDisappear", enemyOut);
