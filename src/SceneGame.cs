@@ -289,7 +289,7 @@ public static class SceneGame
         GameObject arm = Program.NewObject("Arm", mech.transform, 0.0f, 6.0f);
         arm.transform.localEulerAngles = new Vector3(0.0f, 0.0f, armAngle);
         GameObject hand = Program.NewSprite("Hand", arm.transform, 8.0f, 0.0f);
-        GameObject detector = Program.NewObject("BallDetector", arm.transform, 11.0f, 0.0f);
+        GameObject detector = Program.NewObject("BallDetector", arm.transform, 8.0f, 0.0f);
         detector.AddComponent<SphereCollider>().isTrigger = true;
         detector.GetComponent<SphereCollider>().radius = 3.0f;
         detector.AddComponent<BallDetector>();
@@ -298,13 +298,14 @@ public static class SceneGame
         m.m_thrusterForceCurveSpeed = 0.02f;
         m.m_magnetForce = 60.0f;
         m.m_magnetThrowImpulse = 40.0f;
-        m.m_wheelTorqueCurve = new AnimationCurve(new Keyframe(-50.0f, 4000.0f), new Keyframe(0.0f, 4000.0f), new Keyframe(30.0f, 0.0f));
+        m.m_wheelBrakeTorque = 3000.0f;
+        m.m_wheelTorqueCurve = new AnimationCurve(new Keyframe(-50.0f, 10000.0f), new Keyframe(0.0f, 10000.0f), new Keyframe(30.0f, 0.0f));
         m.m_bodyHeightCurve = new AnimationCurve(new Keyframe(0.0f, 4.0f), new Keyframe(1.0f, 7.0f));
         m.m_thrustPowerCurve = new AnimationCurve(new Keyframe(0.0f, 0.0f), new Keyframe(1.0f, 1.0f));
         m.m_thrustHeightCurve = new AnimationCurve(new Keyframe(0.0f, 1.0f), new Keyframe(100.0f, 0.2f));
         m.m_thrustSpeedCurve = new AnimationCurve(new Keyframe(0.0f, 1.0f), new Keyframe(40.0f, 0.0f));
         m.m_thrustSpeedVertCurve = m.m_thrustSpeedCurve;
-        m.m_magnetAngleMult = new AnimationCurve(new Keyframe(0.0f, 1.0f), new Keyframe(180.0f, 0.0f));
+        m.m_magnetAngleMult = new AnimationCurve(new Keyframe(0.0f, 1.0f), new Keyframe(180.0f, 0.8f));
         m.m_magnetDistanceMult = new AnimationCurve(new Keyframe(0.0f, 1.0f), new Keyframe(30.0f, 0.0f));
         m.m_magnetAngleOffsetY = new AnimationCurve(new Keyframe(0.0f, 6.0f));
         m.m_wheels = wheelColliders;
