@@ -415,8 +415,10 @@ public class SystemReplay : Singleton<SystemReplay>
                                 sample.m_data.RemoveRange( 0, delete_val+1 );
                             }
 
-                            sample.m_firstSample = sample.m_firstSample - delete_val;
-                            sample.m_lastSample = sample.m_lastSample - delete_val;
+                            // Ids drop by the stamps removed; the first sample moves on by the
+                            // entries removed with them.
+                            sample.m_firstSample = sample.m_firstSample + Mathf.Max( 0, delete_val+1 ) - (first_valid_sample_id+1);
+                            sample.m_lastSample = sample.m_lastSample - (first_valid_sample_id+1);
                         }
                     }
                 }
