@@ -21,9 +21,13 @@ public static class SceneGame
         GameObject cam = Program.NewObject("Camera", null, 0.0f, 10.0f);
         cam.transform.position = new Vector3(0.0f, 10.0f, -10.0f);
         cam.AddComponent<Camera>().orthographicSize = 30.0f;
-        CameraGame cameraGame = cam.AddComponent<CameraGame>();
+        CameraGame cameraGame = cam.AddComponent<CameraGame>().Set("m_shakeFalloffMult", 4.0f);
         cameraGame.m_ballDistShowTarget = 40.0f;
         cameraGame.m_offset = new Vector2(0.0f, 5.0f);
+        cameraGame.m_zoomOutRadius = 10.0f;
+        cameraGame.m_zoomInRadius = 20.0f;
+        cameraGame.m_zoomOutRadiusReplay = 10.0f;
+        cameraGame.m_zoomInRadiusReplay = 20.0f;
 
         Program.NewSprite("BackgroundFar", null, 0.0f, 20.0f).AddComponent<Parallax>().Set("m_parralaxMultiplier", 0.8f);
         Program.NewSprite("BackgroundNear", null, 0.0f, 10.0f).AddComponent<Parallax>().Set("m_parralaxMultiplier", 0.4f);
@@ -44,7 +48,7 @@ public static class SceneGame
         ball.AddComponent<VelocitySound>().Set("m_minRepeatTime", 0.1f).Set("m_data", new object[]
         {
             Engine.Make(typeof(VelocitySound), "SoundData", "cue", Program.NewCue("SoundBallSoft", "SoundBallSoft", 0.3f),
-                "m_minVelocity", 50.0f, "m_maxVelocity", 500.0f, "m_minRepeatTime", 0.2f),
+                "m_minVelocity", 50.0f, "m_maxVelocity", 500.0f, "m_minVolume", 0.2f, "m_minPitch", 0.8f, "m_maxPitch", 1.2f, "m_minRepeatTime", 0.2f),
             Engine.Make(typeof(VelocitySound), "SoundData", "cue", Program.NewCue("SoundBallHard", "SoundBallHard", 0.5f),
                 "m_minVelocity", 500.0f, "m_maxVelocity", 3000.0f, "m_minRepeatTime", 0.5f, "m_screenShakeIntensity", 1.0f),
         });
