@@ -29,8 +29,8 @@ public static class SceneGame
         cameraGame.m_zoomOutRadiusReplay = 10.0f;
         cameraGame.m_zoomInRadiusReplay = 20.0f;
 
-        Program.NewSprite("BackgroundFar", null, 0.0f, 20.0f).AddComponent<Parallax>().Set("m_parralaxMultiplier", 0.8f);
-        Program.NewSprite("BackgroundNear", null, 0.0f, 10.0f).AddComponent<Parallax>().Set("m_parralaxMultiplier", 0.4f);
+        Program.NewSprite("BackgroundFar", null, 0.0f, 0.0f).AddComponent<Parallax>().Set("m_parralaxMultiplier", 0.8f);
+        Program.NewSprite("BackgroundNear", null, 0.0f, 0.0f).AddComponent<Parallax>().Set("m_parralaxMultiplier", 0.4f);
 
         GameObject platform = Program.NewSprite("Platform", null, 0.0f, 6.0f);
         platform.layer = 15;
