@@ -262,9 +262,10 @@ public static class SceneGame
         Program.AddBox(floor, 46.0f, 1.0f, 0.0f, false);
         Program.AddBox(Program.NewObject("MechTrigger", mech.transform, 0.0f, 3.0f), 46.0f, 6.0f, 0.0f, true);
         GameObject teleporter = Program.NewObject("Teleporter", mech.transform, -21.0f, 1.0f);
+        Transform switches = Program.NewObject("Switches", mech.transform, 0.0f, 0.5f).transform;
         for (Control.eType type = Control.eType.WheelsRight; type < Control.eType.Teleport1; ++type)
         {
-            NewControl(type, mech.transform, -18.0f + 3.0f * (int)type, 0.5f);
+            NewControl(type, switches, -18.0f + 3.0f * (int)type, 0.0f);
         }
 
         GameObject wheels = Program.NewObject("Wheels", mech.transform, 0.0f, -4.0f);

@@ -23,7 +23,7 @@ public class MechTests : GameTest
     /// </summary>
     private string Toggle(string name)
     {
-        m_player.transform.position = m_mech.transform.FindChild(name).position;
+        m_player.transform.position = m_mech.transform.FindChild("Switches").FindChild(name).position;
         Run("2");
         return Run("1 J", "1");
     }
@@ -44,7 +44,7 @@ public class MechTests : GameTest
         Toggle("BodyUp");
         Run("360");
         Assert.Equal(-7.0f, wheels.localPosition.y, 2);
-        Assert.False(m_mech.transform.FindChild("BodyUp").GetComponent<Control>().GetOn());
+        Assert.False(m_mech.transform.FindChild("Switches").FindChild("BodyUp").GetComponent<Control>().GetOn());
 
         string output = Toggle("ThrusterOn");
         Assert.Contains("sound: SoundJetStart", output);
@@ -89,7 +89,7 @@ public class MechTests : GameTest
         Toggle("WheelsRight");
         m_player.transform.position = new Vector3(-30.0f, 0.0f, 0.0f);
         Run("550");
-        Control wheels = m_mech.transform.FindChild("WheelsRight").GetComponent<Control>();
+        Control wheels = m_mech.transform.FindChild("Switches").FindChild("WheelsRight").GetComponent<Control>();
         Assert.True(wheels.GetOn());
         Assert.Contains("sound: SoundControlOff", Run("100"));
         Assert.False(wheels.GetOn());

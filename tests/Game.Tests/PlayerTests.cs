@@ -123,7 +123,7 @@ public class PlayerTests : GameTest
 
         // Along the floor to the first switch, on and off again.
         Run("14 K", "20");
-        Control wheels = mech1.transform.FindChild("WheelsRight").GetComponent<Control>();
+        Control wheels = mech1.transform.FindChild("Switches").FindChild("WheelsRight").GetComponent<Control>();
         Assert.Contains("sound: SoundControlOn", Run("1 J", "1"));
         Assert.True(wheels.GetOn());
         Assert.Equal("On", State("WheelsRight"));
@@ -131,9 +131,13 @@ public class PlayerTests : GameTest
         Assert.Contains("sound: SoundControlOff", Run("1 J", "1"));
         Assert.False(wheels.GetOn());
 
-        // Walking off a switch keeps the player aboard.
-        Run("20 K", "20");
-        Assert.Same(mech1, m_player.GetInMech());
+        // Stepping off a switch keeps the player aboard.
+        m_player.transform.position += Vector3.right * 2.0f;
+        for (int i = 0; i < 3; ++i)
+        {
+            Run("1");
+            Assert.Same(mech1, m_player.GetInMech());
+        }
     }
 
     [Fact]
