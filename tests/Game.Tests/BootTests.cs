@@ -18,3 +18,41 @@ public class BootTests : GameTest
         Assert.Contains("sound: MusicGame", Output);
     }
 }
+
+public class SystemAudioTests : GameTest
+{
+    private static AudioSource Source(string name)
+    {
+        Transform t = SystemAudio.Instance.transform.FindChild(name);
+        return (t != null) ? t.GetComponent<AudioSource>() : null;
+    }
+
+    [Fact]
+    public void MusicCrossFadesInStepAndFinishedSourcesGo()
+    {
+        Run("150", "1 Return");
+        AudioSource menu = Source("MusicMenu");
+        while (Source("MusicGame") == null && Engine.frameCount < 300)
+        {
+            Run("1");
+        }
+        AudioSource game = Source("MusicGame");
+        Assert.Equal(menu.time, game.time, 3);
+        Assert.True(menu.volume > 0.9f && game.volume < 0.1f);
+        Run("31");
+        Assert.False(menu.isPlaying);
+        Assert.Equal(1.0f, game.volume);
+        Run("1");
+        Assert.Null(Source("MusicMenu"));
+
+        // The same music again changes nothing; fading out twice or a missing source is harmless.
+        SystemAudio.PlayMusicSynced(Get<AudioCue>(SystemGame.Instance, "m_music"), 0.5f);
+        Assert.Equal(1.0f, game.volume);
+        Assert.Null(SystemAudio.Play(null));
+        SystemAudio.StopFade(null, 0.1f);
+        SystemAudio.StopFade(game, 0.1f);
+        SystemAudio.StopFade(game, 0.1f);
+        Run("10");
+        Assert.False(game.isPlaying);
+    }
+}
