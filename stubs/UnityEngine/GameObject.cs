@@ -26,10 +26,6 @@ namespace UnityEngine
             m_transform = AddComponent<Transform>();
         }
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public int layer { get; set; }
 
         public Transform transform
@@ -47,7 +43,7 @@ namespace UnityEngine
             get { return m_active; }
         }
 
-        public bool activeInHierarchy
+        internal bool activeInHierarchy
         {
             get { return m_active && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); }
         }

@@ -116,7 +116,7 @@ namespace UnityEngine
             return (distance <= maxDistanceDelta || distance == 0.0f) ? target : current + delta * (maxDistanceDelta / distance);
         }
 
-        public static Vector3 Scale(Vector3 a, Vector3 b)
+        internal static Vector3 Scale(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         }
@@ -130,8 +130,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-
-        public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
     }
 
     public struct Quaternion
@@ -252,7 +250,6 @@ namespace UnityEngine
 
         public Vector3 center { get { return m_center; } }
         public Vector3 min { get { return m_center - m_extents; } }
-        public Vector3 max { get { return m_center + m_extents; } }
     }
 
     public static class Mathf
@@ -303,7 +300,7 @@ namespace UnityEngine
     {
         private static System.Random s_random = new System.Random(0);
 
-        public static int seed
+        internal static int seed
         {
             set { s_random = new System.Random(value); }
         }
@@ -334,7 +331,7 @@ namespace UnityEngine
         }
 
         public float time { get { return m_time; } }
-        public float value { get { return m_value; } }
+        internal float value { get { return m_value; } }
     }
 
     public class AnimationCurve

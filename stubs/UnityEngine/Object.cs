@@ -50,11 +50,6 @@ namespace UnityEngine
             return base.GetHashCode();
         }
 
-        public override string ToString()
-        {
-            return name;
-        }
-
         /// <summary>
         /// Copies a GameObject's hierarchy, or the GameObject of a component (returning the copied
         /// component). The copy wakes at once unless a level is being built.

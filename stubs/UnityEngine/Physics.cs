@@ -12,7 +12,6 @@ namespace UnityEngine
         Force,
         Acceleration,
         Impulse,
-        VelocityChange,
     }
 
     public struct RaycastHit
@@ -67,7 +66,6 @@ namespace UnityEngine
                 case ForceMode.Force: m_velocity += force * (Time.fixedDeltaTime / m_mass); break;
                 case ForceMode.Acceleration: m_velocity += force * Time.fixedDeltaTime; break;
                 case ForceMode.Impulse: m_velocity += force * (1.0f / m_mass); break;
-                case ForceMode.VelocityChange: m_velocity += force; break;
             }
         }
 
@@ -115,7 +113,7 @@ namespace UnityEngine
         /// <summary>
         /// The nearest Rigidbody up the parents, this object's own first.
         /// </summary>
-        public Rigidbody attachedRigidbody
+        internal Rigidbody attachedRigidbody
         {
             get
             {

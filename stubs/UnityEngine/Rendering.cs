@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's camera and drawing, kept plain: nothing is drawn. A camera maps
 // the world to the viewport orthographically, a renderer's bounds come from its position and
-// scale, and an Animation remembers the clip it was told to play.
+// scale; animations and particles do nothing.
 namespace UnityEngine
 {
     public static class Screen
@@ -63,7 +63,7 @@ namespace UnityEngine
             material = new Material();
         }
 
-        public Material material { get; set; }
+        public Material material { get; private set; }
     }
 
     public class Renderer : Component
@@ -96,29 +96,16 @@ namespace UnityEngine
 
     public class Animation : Behaviour
     {
-        private string m_playing;
-
         public bool Play(string animation)
         {
-            m_playing = animation;
             return true;
-        }
-
-        public bool IsPlaying(string animation)
-        {
-            return m_playing == animation;
         }
     }
 
     public class ParticleSystem : Component
     {
-        private bool m_playing = true;
-
-        public bool isPlaying { get { return m_playing; } }
-
         public void Stop()
         {
-            m_playing = false;
         }
     }
 }

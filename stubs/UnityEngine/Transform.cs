@@ -22,12 +22,6 @@ namespace UnityEngine
             set { m_localPosition = value; }
         }
 
-        public Quaternion localRotation
-        {
-            get { return m_localRotation; }
-            set { m_localRotation = value; }
-        }
-
         public Vector3 localScale
         {
             get { return m_localScale; }

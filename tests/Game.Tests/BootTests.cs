@@ -32,7 +32,7 @@ public class SystemAudioTests : GameTest
     {
         Run("150", "1 Return");
         AudioSource menu = Source("MusicMenu");
-        while (Source("MusicGame") == null && Engine.frameCount < 300)
+        for (int i = 0; i < 300 && Source("MusicGame") == null; ++i)
         {
             Run("1");
         }
