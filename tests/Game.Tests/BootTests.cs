@@ -12,7 +12,7 @@ public class BootTests : GameTest
         Assert.Equal("SystemAudio", SystemAudio.Instance.name);
 
         ToGame();
-        Assert.Equal(1, Object.FindObjectsOfType(typeof(SystemMain)).Length);
+        Assert.Single(Object.FindObjectsOfType(typeof(SystemMain)));
         Assert.Same(main, SystemMain.Instance);
         Assert.Single(Object.FindObjectsOfType(typeof(SystemPlayers)));
         Assert.Contains("sound: MusicGame", Output);
