@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using InControl;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -69,14 +70,16 @@ public static class Program
             KeyCode key;
             InputControlType type;
             int pad;
+            float value = 1.0f;
             if (control.Length == 1 && Enum.TryParse(words[i], out key))
             {
                 keys.Add(key);
             }
             else if (control.Length >= 2 && control[0].StartsWith("pad") && int.TryParse(control[0].Substring(3), out pad)
-                && pad >= 1 && pad <= s_pads.Length && Enum.TryParse(control[1], out type))
+                && pad >= 1 && pad <= s_pads.Length && Enum.TryParse(control[1], out type)
+                && (control.Length == 2 || float.TryParse(control[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value)))
             {
-                padValues[pad - 1, (int)type] = (control.Length > 2) ? float.Parse(control[2], System.Globalization.CultureInfo.InvariantCulture) : 1.0f;
+                padValues[pad - 1, (int)type] = value;
             }
             else
             {
