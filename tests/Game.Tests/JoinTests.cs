@@ -53,18 +53,14 @@ public class JoinTests : GameTest
         ToGame();
         Run("1 U", "1", "1 U", "1", "1 J", "1");
         Assert.Equal("Keyboard-1,-,-,-", Roster());
-
-        Run("1 pad1.Action2", "1", "1 pad2.Action1", "1");
-        Assert.Equal("Keyboard-1,Gamepad 1-1,Gamepad 2-1,-", Roster());
-        SystemPlayers.Get.UnassignPlayer(1);
-        Assert.Equal("Keyboard-1,-,Gamepad 2-1,-", Roster());
-        Assert.False(SystemPlayers.Get.GetInputAssigned(Pad(1)));
-
-        // A player of each device, then the keyboard left out when the roster is full.
-        Run("1 pad1.Action1", "1");
         SystemPlayers.Get.UnassignPlayer(0);
-        Run("1 pad1.Action1", "1");
-        Assert.Equal("-,Gamepad 1-1,Gamepad 2-1,-", Roster());
+        Assert.Equal("-,-,-,-", Roster());
+        Assert.False(SystemPlayers.Get.GetInputAssigned(Pad(0)));
+
+        // Two pads split between the teams fill the roster, and the keyboard finds no place.
+        SystemMain.SetSharedControllerSetting(eSharedControllerSetting.ForceOppositeTeam);
+        Run("1 pad1.LeftBumper", "1", "1 pad2.LeftBumper", "1", "1 U", "1");
+        Assert.Equal("Gamepad 10,Gamepad 11,Gamepad 20,Gamepad 21", Roster());
     }
 
     [Fact]
