@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         private GameObject m_gameObject;
 
-        internal virtual void Attach(GameObject go)
+        internal void Attach(GameObject go)
         {
             m_gameObject = go;
             go.m_components.Add(this);
