@@ -252,10 +252,10 @@ public static class SceneGame
     /// </summary>
     private static Mech NewMech(string name, float x, float armAngle, GameObject puff, AudioCue jetStart, AudioCue jetLoop, AudioCue jetEnd)
     {
-        GameObject mech = Program.NewSprite(name, null, x, 8.0f);
-        Rigidbody body = mech.AddComponent<Rigidbody>();
-        body.useGravity = false;
-        body.mass = 100.0f;
+        // At rest on its wheels: at the start ratio they sit 4.3 below the body, and hold their
+        // centres 4 (suspension and radius) above the ground.
+        GameObject mech = Program.NewSprite(name, null, x, 8.3f);
+        mech.AddComponent<Rigidbody>().mass = 100.0f;
 
         GameObject floor = Program.NewObject("Floor", mech.transform, 0.0f, 0.0f);
         floor.layer = 8;
@@ -301,6 +301,9 @@ public static class SceneGame
 
         Mech m = mech.AddComponent<Mech>();
         m.m_thrusterForceCurveSpeed = 0.02f;
+        m.m_armTopSpeed = 60.0f;
+        m.m_armAcceleration = 240.0f;
+        m.m_armDeceleration = 10.0f;
         m.m_magnetForce = 60.0f;
         m.m_magnetThrowImpulse = 40.0f;
         m.m_wheelBrakeTorque = 3000.0f;

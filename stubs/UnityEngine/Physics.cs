@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's physics, kept plain: bodies move by their velocity (with
 // gravity where used) and nothing collides. Box and sphere colliders are boxes and circles in x/y;
 // raycasts hit non-trigger colliders, and overlaps with a trigger send trigger messages. A wheel
-// collider pushes its body by its motor torque, less its brake torque.
+// collider holds its body up on a plain suspension (a ray straight down from its centre) and, while
+// it stands on something, pushes its body by its motor torque, less its brake torque.
 using System;
 using System.Collections.Generic;
 
@@ -253,8 +254,11 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Takes no part in overlaps or raycasts; it only drives and brakes its body along the body's x
-    /// axis, and its rpm follows the body's speed.
+    /// Takes no part in overlaps or raycasts. Each fixed step it casts straight down from its centre,
+    /// as far as suspensionDistance + radius, against non-trigger colliders on every layer; where it
+    /// hits, it lifts its body by what is short of that distance and takes away the body's speed into
+    /// the ground, then drives and brakes the body along the body's x axis. A wheel with nothing under
+    /// it neither drives nor brakes. Its rpm follows the body's speed.
     /// </summary>
     public class WheelCollider : Collider
     {
@@ -277,14 +281,33 @@ namespace UnityEngine
             {
                 return;
             }
+            Vector3 down = transform.rotation * Vector3.down;
+            float full = m_suspensionDistance + m_radius;
+            RaycastHit hit;
+            bool grounded = Physics.Raycast(transform.position, down, out hit, full, ~0);
+            if (grounded)
+            {
+                body.transform.position = body.transform.position - down * (full - hit.distance);
+                Vector3 v0 = body.velocity;
+                float intoGround = v0.x * down.x + v0.y * down.y + v0.z * down.z;
+                if (intoGround > 0.0f)
+                {
+                    body.velocity = v0 - down * intoGround;
+                }
+            }
+
             Vector3 axis = body.transform.rotation * Vector3.right;
             Vector3 v = body.velocity;
             float speed = v.x * axis.x + v.y * axis.y + v.z * axis.z;
-            float force = motorTorque / m_radius;
-            float brake = brakeTorque / m_radius;
-            float push = Math.Sign(force) * Math.Max(0.0f, Math.Abs(force) - brake);
-            float newSpeed = (push != 0.0f) ? speed + push / body.mass * dt : Mathf.MoveTowards(speed, 0.0f, brake / body.mass * dt);
-            body.velocity = v + axis * (newSpeed - speed);
+            float newSpeed = speed;
+            if (grounded)
+            {
+                float force = motorTorque / m_radius;
+                float brake = brakeTorque / m_radius;
+                float push = Math.Sign(force) * Math.Max(0.0f, Math.Abs(force) - brake);
+                newSpeed = (push != 0.0f) ? speed + push / body.mass * dt : Mathf.MoveTowards(speed, 0.0f, brake / body.mass * dt);
+                body.velocity = v + axis * (newSpeed - speed);
+            }
             m_rpm = newSpeed / (2.0f * Mathf.PI * m_radius) * 60.0f;
         }
     }
@@ -336,23 +359,24 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One fixed step: wheels, then bodies, then trigger messages for overlaps where one side
-        /// is a trigger and at least one side has a body (not the same one).
+        /// One fixed step: bodies, then wheels (so a body comes to rest on its wheels within the
+        /// step), then trigger messages for overlaps where one side is a trigger and at least one
+        /// side has a body (not the same one).
         /// </summary>
         internal static void Step(float dt)
         {
             foreach (Component c in Engine.LiveComponents())
             {
-                if (c is WheelCollider && c.gameObject.activeInHierarchy)
+                if (c is Rigidbody && c.gameObject.activeInHierarchy)
                 {
-                    ((WheelCollider)c).Step(dt);
+                    ((Rigidbody)c).Step(dt);
                 }
             }
             foreach (Component c in Engine.LiveComponents())
             {
-                if (c is Rigidbody && c.gameObject.activeInHierarchy)
+                if (c is WheelCollider && c.gameObject.activeInHierarchy)
                 {
-                    ((Rigidbody)c).Step(dt);
+                    ((WheelCollider)c).Step(dt);
                 }
             }
 

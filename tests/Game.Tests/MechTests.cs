@@ -39,12 +39,15 @@ public class MechTests : GameTest
         Run("60");
         Assert.Equal(0.0f, m_body.velocity.x);
 
-        Transform wheels = m_mech.transform.FindChild("Wheels");
-        Assert.Equal(-4.3f, wheels.localPosition.y, 2);
+        // The body rises on its wheels by the height curve's range, and comes back down.
+        Assert.Equal(8.3f, m_mech.transform.position.y, 3);
         Toggle("BodyUp");
         Run("360");
-        Assert.Equal(-7.0f, wheels.localPosition.y, 2);
+        Assert.Equal(11.0f, m_mech.transform.position.y, 3);
         Assert.False(m_mech.transform.FindChild("Switches").FindChild("BodyUp").GetComponent<Control>().GetOn());
+        Toggle("BodyDown");
+        Run("360");
+        Assert.Equal(8.0f, m_mech.transform.position.y, 3);
 
         string output = Toggle("ThrusterOn");
         Assert.Contains("sound: SoundJetStart", output);
@@ -60,6 +63,12 @@ public class MechTests : GameTest
 
         Assert.Contains("sound: SoundJetEnd", Toggle("ThrusterOn"));
         Assert.False(m_mech.m_jetEffects.activeSelf);
+
+        // It falls back onto its wheels.
+        Assert.True(m_mech.transform.position.y > 10.0f);
+        Run("300");
+        Assert.Equal(8.0f, m_mech.transform.position.y, 3);
+        Assert.Equal(0.0f, m_body.velocity.y);
     }
 
     [Fact]
@@ -78,9 +87,15 @@ public class MechTests : GameTest
         Assert.True(Vector2.Angle(away, ball.velocity) < 10.0f && ((Vector2)ball.velocity).magnitude > 10.0f);
         Assert.Contains("sound: Shooting_pbp0", output);
 
+        // The arm turns while its switch is on, and stops soon after.
+        Toggle("WeaponLeft");
+        Run("120");
+        Assert.True(m_mech.m_armObject.eulerAngles.z > 30.0f);
         Toggle("WeaponLeft");
         Run("30");
-        Assert.True(m_mech.m_armObject.eulerAngles.z > 0.0f);
+        float angle = m_mech.m_armObject.eulerAngles.z;
+        Run("30");
+        Assert.Equal(angle, m_mech.m_armObject.eulerAngles.z, 0);
     }
 
     [Fact]
@@ -93,6 +108,7 @@ public class MechTests : GameTest
         Assert.True(wheels.GetOn());
         Assert.Contains("sound: SoundControlOff", Run("100"));
         Assert.False(wheels.GetOn());
+        Run("60");
         Assert.Equal(0.0f, m_body.velocity.x);
 
         // The switch a player turns on is turned off again at once.

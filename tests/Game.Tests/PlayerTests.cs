@@ -115,7 +115,7 @@ public class PlayerTests : GameTest
         Run("50");
         Mech mech1 = SystemGame.GetMech1();
         Assert.Equal(mech1.GetTeleportPos().x, m_player.transform.position.x, 3);
-        Assert.Equal(8.5f, m_player.transform.position.y, 3);
+        Assert.Equal(8.8f, m_player.transform.position.y, 3);
         Assert.True(m_player.GetComponentInChildren<exSprite>().enabled);
         Assert.NotNull(GameObject.Find("TeleportIn(Clone)"));
         Assert.Same(mech1, m_player.GetInMech());
@@ -145,7 +145,7 @@ public class PlayerTests : GameTest
     {
         Mech mech1 = SystemGame.GetMech1();
         m_player.transform.position = mech1.GetTeleportPos();
-        m_enemy.transform.position = new Vector3(mech1.GetTeleportPos().x + 6.0f, 8.5f, 0.0f);
+        m_enemy.transform.position = new Vector3(mech1.GetTeleportPos().x + 6.0f, 8.8f, 0.0f);
         Run("5");
         Assert.True(m_enemy.GetInHostileMech());
 
