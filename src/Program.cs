@@ -104,8 +104,9 @@ public static class Program
     }
 
     /// <summary>
-    /// The scene as text, in place of the screen: each active object that shows a sprite or text
-    /// or runs a state machine, with its position, playing clip, state and text.
+    /// The scene as text, in place of the screen: the camera with its position and size, and each
+    /// active object that shows a sprite or text or runs a state machine, with its position,
+    /// playing clip, state, text and flips.
     /// </summary>
     public static void Show()
     {
@@ -116,12 +117,17 @@ public static class Program
             AnimStateMachine animStates = go.GetComponent<AnimStateMachine>();
             MenuStateMachine menuStates = go.GetComponent<MenuStateMachine>();
             TextMesh text = go.GetComponent<TextMesh>();
-            if (sprite == null && animStates == null && menuStates == null && text == null)
+            Camera camera = go.GetComponent<Camera>();
+            if (sprite == null && animStates == null && menuStates == null && text == null && camera == null)
             {
                 continue;
             }
 
             string line = go.name + " " + (Vector2)go.transform.position;
+            if (camera != null)
+            {
+                line += " size=" + camera.orthographicSize.ToString("0.0", CultureInfo.InvariantCulture);
+            }
             if (anim != null && anim.GetCurrentAnimation() != null)
             {
                 line += " clip=" + anim.GetCurrentAnimation().name;
@@ -141,6 +147,14 @@ public static class Program
             if (sprite != null && !sprite.enabled)
             {
                 line += " hidden";
+            }
+            if (sprite != null && sprite.isHFlipped)
+            {
+                line += " hflip";
+            }
+            if (sprite != null && sprite.isVFlipped)
+            {
+                line += " vflip";
             }
             Console.WriteLine(line);
         }

@@ -14,6 +14,11 @@ public static class SceneGame
         // A second SystemMain, which finds the first and destroys itself.
         new GameObject("SystemMain").AddComponent<SystemMain>().Set("m_systems", new List<Component>());
 
+        // Replays slow down towards the end of the recording. Made before any Sampled object, so
+        // that it starts first and every object's first sample is the same.
+        new GameObject("SystemReplay").AddComponent<SystemReplay>()
+            .Set("m_replaySpeedCurve", new AnimationCurve(new Keyframe(0.0f, 1.0f), new Keyframe(3.0f, 0.4f)));
+
         GameObject ground = Program.NewObject("Ground", null, 0.0f, -5.0f);
         ground.layer = LayerMask.NameToLayer("Ground");
         Program.AddBox(ground, 400.0f, 10.0f, 0.0f, false);
@@ -121,7 +126,7 @@ public static class SceneGame
             Program.NewState("Land", null, "Idle", 0.0f, true));
         player.AddComponent<Sampled>()
             .Set("m_sprite", playerSprite.GetComponent<exSprite>())
-            .Set("m_movementComponents", new MonoBehaviour[] { welvavel });
+            .Set("m_movementComponents", new MonoBehaviour[] { welvavel, playerSprite.GetComponent<exSpriteAnimation>() });
 
         PlayerWelvavel.TeamSetup[] teams = new PlayerWelvavel.TeamSetup[2];
         for (int i = 0; i < 2; ++i)
@@ -216,10 +221,6 @@ public static class SceneGame
             }
         }
         new GameObject("SystemCommentator").AddComponent<SystemCommentator>().Set("m_audioCues", cues);
-
-        // Replays slow down towards the end of the recording.
-        new GameObject("SystemReplay").AddComponent<SystemReplay>()
-            .Set("m_replaySpeedCurve", new AnimationCurve(new Keyframe(0.0f, 1.0f), new Keyframe(3.0f, 0.4f)));
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -24,14 +26,24 @@ public class CameraAndSoundTests : GameTest
         return Run("3");
     }
 
+    /// <summary>
+    /// The camera's x and size, as `show` prints them.
+    /// </summary>
+    private Vector2 ShownCamera()
+    {
+        Match line = Regex.Match(Run("show"), @"^Camera \((\S+), \S+\) size=(\S+)$", RegexOptions.Multiline);
+        Assert.True(line.Success);
+        return new Vector2(float.Parse(line.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(line.Groups[2].Value, CultureInfo.InvariantCulture));
+    }
+
     [Fact]
     public void TheCameraFramesPlayersAndNearbyMechsAndZooms()
     {
         Run("60");
-        Assert.Equal(0.0f, m_camera.transform.position.x, 1);
-        Assert.True(m_camera.orthographicSize > 33.0f);
+        Assert.Equal(0.0f, ShownCamera().x);
+        Assert.True(ShownCamera().y > 33.0f);
         Run("600");
-        float framed = m_camera.orthographicSize;
+        float framed = ShownCamera().y;
         Assert.InRange(framed, 39.0f, 41.0f);
 
         // The players together in the middle, away from the mechs: the view narrows on them.
@@ -39,8 +51,8 @@ public class CameraAndSoundTests : GameTest
         players[0].transform.position = new Vector3(5.0f, 0.0f, 0.0f);
         players[1].transform.position = new Vector3(15.0f, 0.0f, 0.0f);
         Run("120");
-        Assert.True(m_camera.orthographicSize < framed - 5.0f);
-        Assert.True(m_camera.transform.position.x > 5.0f);
+        Assert.True(ShownCamera().y < framed - 5.0f);
+        Assert.True(ShownCamera().x > 5.0f);
     }
 
     [Fact]

@@ -39,12 +39,12 @@ public class PlayerTests : GameTest
         Run("20 K");
         Assert.True(m_player.transform.position.x > -27.0f);
         Assert.Equal("Run", PlayerState());
-        Assert.False(m_player.GetComponentInChildren<exSprite>().isHFlipped);
+        Assert.DoesNotContain("hflip", Run("show"));
 
         float x = m_player.transform.position.x;
         Run("30 H");
         Assert.True(m_player.transform.position.x < x);
-        Assert.True(m_player.GetComponentInChildren<exSprite>().isHFlipped);
+        Assert.Contains("clip=Team0Run state=Run hflip", Run("show"));
         Run("20");
         Assert.Equal("Idle", PlayerState());
         x = m_player.transform.position.x;

@@ -62,6 +62,38 @@ public class ReplayTests : GameTest
     }
 
     [Fact]
+    public void ARiderKeepsToItsMechAndPlayersShowTheSpritesRecorded()
+    {
+        // The keyboard's player drives mech 1 from its wheel switch; the gamepad's runs, then stands.
+        Mech mech = SystemGame.GetMech1();
+        PlayerWelvavel[] players = (PlayerWelvavel[])Object.FindObjectsOfType(typeof(PlayerWelvavel));
+        Transform rider = players[0].transform;
+        Transform runner = players[1].transform;
+        exSprite sprite = runner.GetComponentInChildren<exSprite>();
+        rider.position = mech.transform.FindChild("Switches").FindChild("WheelsRight").position;
+        Run("2", "1 J", "1");
+        Run("60 pad1.LeftStickX=1");
+        int runIndex = sprite.index;
+        float runEnd = runner.position.x;
+        Run("60");
+        int idleIndex = sprite.index;
+        Assert.NotEqual(runIndex, idleIndex);
+        Vector2 apart = rider.position - mech.transform.position;
+
+        SystemReplay.Rewind();
+        RunUntil(SystemReplay.GetReplayAtStart);
+        SystemReplay.Play();
+        RunUntil(() => runner.position.x > 40.0f && runner.position.x < runEnd - 5.0f);
+        Assert.Equal(runIndex, sprite.index);
+        for (int i = 0; i < 900 && !SystemReplay.GetReplayAtEnd(); ++i)
+        {
+            Run("1");
+            Assert.True((apart - (Vector2)(rider.position - mech.transform.position)).magnitude < 0.01f);
+        }
+        Assert.Equal(idleIndex, sprite.index);
+    }
+
+    [Fact]
     public void DestroyHidesAnObjectThatTheReplayShowsUntilItsEnd()
     {
         GameObject box = NewSampled("Box", false);
