@@ -283,21 +283,17 @@ namespace UnityEngine
             }
             Vector3 down = transform.rotation * Vector3.down;
             float full = m_suspensionDistance + m_radius;
+            Vector3 v = body.velocity;
             RaycastHit hit;
             bool grounded = Physics.Raycast(transform.position, down, out hit, full, ~0);
             if (grounded)
             {
                 body.transform.position = body.transform.position - down * (full - hit.distance);
-                Vector3 v0 = body.velocity;
-                float intoGround = v0.x * down.x + v0.y * down.y + v0.z * down.z;
-                if (intoGround > 0.0f)
-                {
-                    body.velocity = v0 - down * intoGround;
-                }
+                // The speed into the ground goes; the speed away from it stays.
+                v = v - down * Math.Max(0.0f, v.x * down.x + v.y * down.y + v.z * down.z);
             }
 
             Vector3 axis = body.transform.rotation * Vector3.right;
-            Vector3 v = body.velocity;
             float speed = v.x * axis.x + v.y * axis.y + v.z * axis.z;
             float newSpeed = speed;
             if (grounded)
@@ -306,8 +302,8 @@ namespace UnityEngine
                 float brake = brakeTorque / m_radius;
                 float push = Math.Sign(force) * Math.Max(0.0f, Math.Abs(force) - brake);
                 newSpeed = (push != 0.0f) ? speed + push / body.mass * dt : Mathf.MoveTowards(speed, 0.0f, brake / body.mass * dt);
-                body.velocity = v + axis * (newSpeed - speed);
             }
+            body.velocity = v + axis * (newSpeed - speed);
             m_rpm = newSpeed / (2.0f * Mathf.PI * m_radius) * 60.0f;
         }
     }
