@@ -421,7 +421,7 @@ public class AnimStateMachine
     /// </summary>
     public void SetState(int state)
     {
-        if (m_state > 0)
+        if (m_state >= 0)
         {
             // Bit n of the mask stands for state index n. A mask of 0 lets every transition
             // through.

@@ -29,7 +29,7 @@ public class BallThroughGroundDetector : MonoBehaviour
         {
             Transform t = transform.parent;
             Vector2 dirToOrigin = (new Vector2(0.0f, 50.0f) - (Vector2)t.position).normalized;
-            t.position = t.position + (dirToOrigin * m_distMult).WithZ(t.position.z);
+            t.position = t.position + (dirToOrigin * m_distMult).WithZ(0.0f);
 
             m_distMult += Time.fixedDeltaTime * 5.0f;
         }

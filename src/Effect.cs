@@ -98,7 +98,7 @@ public class Effect : MonoBehaviour
 
     /// <summary>
     /// Chooses a clip for the z rotation and sets mirroring and rotation to match. The sectors are
-    /// side (-45, 45], opposite side beyond ±135, back (45, 135] and front (-135, -45).
+    /// side (-45, 45], opposite side beyond ±135, back (45, 135] and front (-135, -45].
     /// </summary>
     private void InitialiseOrientation()
     {
@@ -248,7 +248,7 @@ public class Effect : MonoBehaviour
                 }
             }
         }
-        else if ((angle > -135) && (angle < -45))
+        else if ((angle > -135) && (angle <= -45))
         {   // front
             if (m_animationFront)
             {

@@ -14,7 +14,7 @@ public class FontColor : MonoBehaviour
     public Color Colour
     {
         get { return m_colour; }
-        set { m_colour = value; m_mat.color = value; }
+        set { m_colour = value; if (m_mat) { m_mat.color = value; } }
     }
 
     void Start()

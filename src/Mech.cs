@@ -407,6 +407,7 @@ public class Mech : MonoBehaviour
 		        // radius gives about 3.14. Multiplying by wheelForce makes it positive in the
 		        // direction being driven, so the curve can reduce torque as that speed rises.
 		        wheel.motorTorque = wheelForce*m_wheelTorqueCurve.Evaluate(wheelForce*(((wheel.rpm/60.0f)*2.0f*Mathf.PI*wheel.radius)));
+		        wheel.brakeTorque = 0.0f;
             }
         }
         else

@@ -240,9 +240,9 @@ public class MenuMain : MonoBehaviour
                 m_showTextTimer = 3.0f;
             }
 
-            bool selectedKey = InputManager.ActiveDevice.Action1;
+            bool selectedKey = InputManager.ActiveDevice.Action1.WasPressed;
             // On keyboard, Action1 is swapped for Space/Return key-down. Only a fresh press
-            // selects there, not a held key.
+            // selects, not a held key.
             if (InputManager.ActiveDevice.Name == "Keyboard")
             {
                 selectedKey = Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Return);

@@ -373,7 +373,7 @@ public class MenuStateMachine : MonoBehaviour
 		if( InControl.InputManager.ActiveDevice.Name == STR_KEYBOARD ) {
 			return Input.GetKeyDown( KeyCode.Space ) || Input.GetKeyDown( KeyCode.Return );
 		} else {
-			return InControl.InputManager.ActiveDevice.Action1;
+			return InControl.InputManager.ActiveDevice.Action1.WasPressed;
 		}
 	}
 
@@ -382,7 +382,7 @@ public class MenuStateMachine : MonoBehaviour
 		if( InControl.InputManager.ActiveDevice.Name == STR_KEYBOARD ) {
 			return Input.GetKeyDown( KeyCode.Backspace ) || Input.GetKeyDown( KeyCode.Escape );
 		} else {
-			return InControl.InputManager.ActiveDevice.Action2;
+			return InControl.InputManager.ActiveDevice.Action2.WasPressed;
 		}
 	}
 	

@@ -24,7 +24,7 @@ public class Parallax : MonoBehaviour
 		m_offsetPos += (Vector2)m_transform.position - m_cachedPos;
 		// The object follows the camera's movement since Start, scaled by the multiplier: 0 keeps
 		// it fixed in the world, and 1 moves it with the camera.
-		m_cachedPos = m_offsetPos +  ((Vector2)SystemGame.GetCamera().transform.position  - m_originalCameraPos  - m_offsetPos)*m_parralaxMultiplier ;
+		m_cachedPos = m_offsetPos +  ((Vector2)SystemGame.GetCamera().transform.position  - m_originalCameraPos)*m_parralaxMultiplier ;
 		m_transform.position = m_cachedPos.WithZ(m_transform.position.z);
 	}
 }

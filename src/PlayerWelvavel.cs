@@ -217,15 +217,14 @@ public class PlayerWelvavel : MonoBehaviour
 		{
 			effect = Instantiate(m_team.m_teleportEffectBall, startPos.WithZ(-2.0f), Quaternion.identity) as GameObject;
 		}
-		// effect is dereferenced here and later on, so every TeamSetup needs a teleport ball
-		// prefab.
-		Transform effectTransform = effect.transform;
+		// Without a teleport ball prefab there is no ball to fly, and the player moves at once.
+		Transform effectTransform = (effect != null) ? effect.transform : null;
 
 		// Hide the player sprite
 		m_sprite.enabled = false;
 
 		// Move the teleport ball to mech location
-		while (((Vector2)effectTransform.position - (mech.GetTeleportPos() + Vector2.up)).sqrMagnitude > 1.0f)
+		while (effect != null && ((Vector2)effectTransform.position - (mech.GetTeleportPos() + Vector2.up)).sqrMagnitude > 1.0f)
 		{
 			if (effect != null)
 			{
@@ -249,12 +248,15 @@ public class PlayerWelvavel : MonoBehaviour
 
 
 		// Kill particle system
-		ParticleSystem[] emitters = effect.GetComponentsInChildren<ParticleSystem>();
-		for (int i = 0; i < emitters.Length; ++i)
+		if (effect != null)
 		{
-			emitters[i].Stop();
+			ParticleSystem[] emitters = effect.GetComponentsInChildren<ParticleSystem>();
+			for (int i = 0; i < emitters.Length; ++i)
+			{
+				emitters[i].Stop();
+			}
+			effect.GetComponent<exSprite>().enabled = false;
 		}
-		effect.GetComponent<exSprite>().enabled = false;
 
 		// Create the 'entrance' teleport effect
 		if (m_teleportEffectAppear != null)

@@ -160,8 +160,8 @@ public class SystemCommentator : Singleton<SystemCommentator>
 			{
 				// After the sort, the last entry holds the highest priority with the least time left.
 				Comment comment = m_commentQueue[m_commentQueue.Count - 1];
-				PlayClip(comment);
 				m_commentQueue.Remove(comment);
+				PlayClip(comment);
 			}
 			else if(m_timeTillIdleComment < 0f)
 			{

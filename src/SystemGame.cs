@@ -290,9 +290,13 @@ public class SystemGame : Singleton<SystemGame>
 			{
 				m_textReplaySkip.SetActive(true);
 				m_textReplaySkipTimer = 2f;
-				// The hold timer adds up only on frames with a button down. It is never reset
-				// within this state, so separate presses add together.
+				// The hold timer adds up only on frames with a button down, and starts again when
+				// every button is up, so separate presses do not add together.
 				m_buttonHeldTimer += Time.deltaTime;
+			}
+			else
+			{
+				m_buttonHeldTimer = 0f;
 			}
 			
 			m_textReplaySkipTimer -= Time.deltaTime;

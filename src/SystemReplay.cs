@@ -166,8 +166,13 @@ public class SystemReplay : Singleton<SystemReplay>
                 }
 
                 // Keeps the entries up to the current sample. For example, with next id 10 and
-                // first sample 4, 6 entries remain and the rest are dropped.
+                // first sample 4, 6 entries remain and the rest are dropped. An object that ended
+                // before that has nothing to drop, and stays ended.
                 int delete = Instance.m_nextSampleId - Mathf.Max(0, sample.m_firstSample);
+                if(delete > sample.m_data.Count)
+                {
+                    continue;
+                }
                 sample.m_data.RemoveRange( delete, (sample.m_data.Count - delete) );
                 sample.m_lastSample = -1;
             }
@@ -409,10 +414,11 @@ public class SystemReplay : Singleton<SystemReplay>
                         {
                             // delete old data
                             int delete_val = first_valid_sample_id - Mathf.Max( 0, sample.m_firstSample );
-                            // Only objects whose data begins at or before the cut lose entries.
+                            // Only objects whose data begins at or before the cut lose entries;
+                            // one that ended before the cut loses all it has.
                             if(delete_val >= 0)
                             {
-                                sample.m_data.RemoveRange( 0, delete_val+1 );
+                                sample.m_data.RemoveRange( 0, Mathf.Min( delete_val+1, sample.m_data.Count ) );
                             }
 
                             // Ids drop by the stamps removed; the first sample moves on by the
@@ -489,6 +495,13 @@ public class SystemReplay : Singleton<SystemReplay>
                     }
 
                     m_replayAtEnd = false;
+                }
+
+                // With fewer than five stamps the bounds below would cross, so nothing is played
+                // back yet.
+                if(m_times.Count < 5)
+                {
+                    break;
                 }
 
                 // insurance that we don't go off...

@@ -87,6 +87,10 @@ public class EffectTests : GameTest
         GameObject still = new GameObject("Still");
         still.transform.position = new Vector3(0.0f, 20.0f, 0.0f);
         still.AddComponent<Parallax>();
+        GameObject high = new GameObject("High");
+        high.transform.position = new Vector3(0.0f, 20.0f, 0.0f);
+        high.AddComponent<Parallax>().Set("m_parralaxMultiplier", 0.5f);
+        Run("1");
         Transform far = GameObject.Find("BackgroundFar").transform;
         Transform near = GameObject.Find("BackgroundNear").transform;
         Transform camera = Find<CameraGame>().transform;
@@ -95,6 +99,7 @@ public class EffectTests : GameTest
         Assert.Equal(new Vector2(8.0f, -4.0f), (Vector2)far.position);
         Assert.Equal(new Vector2(4.0f, -2.0f), (Vector2)near.position);
         Assert.Equal(new Vector2(0.0f, 20.0f), (Vector2)still.transform.position);
+        Assert.Equal(new Vector2(5.0f, 17.5f), (Vector2)high.transform.position);
     }
 
     [Fact]

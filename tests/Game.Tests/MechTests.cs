@@ -34,6 +34,7 @@ public class MechTests : GameTest
         Toggle("WheelsRight");
         Run("60");
         Assert.True(m_body.velocity.x > 5.0f);
+        Assert.Equal(0.0f, m_mech.m_wheels[0].brakeTorque);
         Assert.True(m_mech.m_wheels[0].rpm > 0.0f);
         Toggle("WheelsRight");
         Run("60");
@@ -101,6 +102,8 @@ public class MechTests : GameTest
     [Fact]
     public void AMechWithNobodyAboardShutsDownAfterTenSeconds()
     {
+        // Far enough left that ten seconds at full speed end on the ground.
+        m_mech.transform.position += Vector3.left * 100.0f;
         Toggle("WheelsRight");
         m_player.transform.position = new Vector3(-30.0f, 0.0f, 0.0f);
         Run("550");
@@ -138,7 +141,7 @@ public class MechTests : GameTest
     [Fact]
     public void TheBallIsPushedOutOfTheGroundFurtherEachStep()
     {
-        m_ball.position = new Vector3(0.0f, -9.5f, 0.0f);
+        m_ball.position = new Vector3(0.0f, -9.5f, 1.0f);
         List<float> heights = new List<float> { -9.5f };
         for (int i = 0; i < 6; ++i)
         {
@@ -151,6 +154,7 @@ public class MechTests : GameTest
         Assert.Equal(-4.5f, heights[1], 3);
         Assert.True(heights[2] - heights[1] > 5.05f);
         Assert.Equal(0.0f, m_ball.position.x, 3);
+        Assert.Equal(1.0f, m_ball.position.z);
 
         m_ball.position = new Vector3(20.0f, -1.0f, 0.0f);
         Run("2");

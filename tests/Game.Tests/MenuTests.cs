@@ -64,6 +64,9 @@ public class MenuTests : GameTest
     {
         Run("1 K", "1", "1 K", "1");
         Assert.Contains("open url: http", Run("1 Return"));
+
+        // A gamepad's button held down opens it once.
+        Assert.Equal(2, Run("5 pad1.Action1").Split("open url:").Length);
         Run("1", "1 K", "1");
         Assert.Contains("quit", Run("1 Return", "10"));
         Assert.True(Engine.quitRequested);
@@ -107,6 +110,14 @@ public class MenuTests : GameTest
         Assert.Null(GameObject.Find("TextInfo"));
         Run("200");
         Assert.Equal(eSharedControllerSetting.ForceSameTeam, SystemMain.GetSharedControllerSetting());
+
+        // A text's colour can be set before it starts, and is taken on its first frame.
+        GameObject tinted = new GameObject("Tinted");
+        tinted.AddComponent<TextMesh>().font = new Font();
+        tinted.AddComponent<Renderer>();
+        tinted.AddComponent<FontColor>().Colour = Color.red;
+        Run("1");
+        Assert.Equal(Color.red, tinted.GetComponent<Renderer>().sharedMaterial.color);
     }
 
     [Fact]

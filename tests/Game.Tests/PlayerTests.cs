@@ -149,6 +149,8 @@ public class PlayerTests : GameTest
         Run("5");
         Assert.True(m_enemy.GetInHostileMech());
 
+        // The enemy's team has no teleport ball: it is sent back all the same.
+        Get<PlayerWelvavel.TeamSetup>(m_enemy, "m_team").m_teleportEffectBall = null;
         m_enemy.transform.position = m_player.transform.position + Vector3.right * 0.5f;
         Run("10");
         Assert.NotNull(GameObject.Find("TeleportEnemyOut(Clone)"));

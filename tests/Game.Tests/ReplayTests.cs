@@ -111,13 +111,23 @@ public class ReplayTests : GameTest
     [Fact]
     public void OldSamplesAreDroppedAndRecordingAgainTrimsRewindOnlyObjects()
     {
+        // "Dropped" ends before the oldest samples go, "Ended" before the point that recording
+        // resumes from.
         SystemReplay.Instance.Set("m_maxSampleTime", 3.0f);
         GameObject early = NewSampled("Early", true);
-        Move(early, 240);
+        GameObject dropped = NewSampled("Dropped", true);
+        Move(early, 30);
+        SystemReplay.Instance.Destroy(dropped.transform);
+        Move(early, 150);
+        GameObject ended = NewSampled("Ended", true);
+        Move(early, 30);
+        SystemReplay.Instance.Destroy(ended.transform);
+        Move(early, 30);
         GameObject late = NewSampled("Late", true);
         Move(late, 60);
         List<float> times = Get<List<float>>(SystemReplay.Instance, "m_times");
         Assert.True(times[0] > 1.5f && times[times.Count - 1] - times[0] < 3.5f);
+        Assert.DoesNotContain("error:", Output);
 
         // The replay still follows the recording once the oldest samples are gone. Recording
         // again from before "Late" began drops it.
@@ -128,5 +138,17 @@ public class ReplayTests : GameTest
         Run("1");
         Assert.Null(GameObject.Find("Late"));
         Assert.NotNull(GameObject.Find("Early"));
+        Assert.False(ended.activeSelf);
+    }
+
+    [Fact]
+    public void AReplayStartedInTheFirstSecondOfRecordingWaitsForItsSamples()
+    {
+        SystemMain.LoadLevel("SceneGame");
+        Run("1");
+        SystemReplay.Record();
+        Run("20");
+        SystemReplay.Rewind();
+        Assert.DoesNotContain("error:", Run("30"));
     }
 }

@@ -54,10 +54,11 @@ public class StateMachineTests : GameTest
     [Fact]
     public void AnimStatesKeepToTheirMaskQueueAndTellTheirListeners()
     {
+        AnimState a = NewState("A", null, "", new MinMaxRange(0.0f), false);
+        a.m_allowedTransitions = AnimState.eStates.State1;
         AnimState b = NewState("B", null, "", new MinMaxRange(0.0f), false);
         b.m_allowedTransitions = AnimState.eStates.State2;
-        AnimStateMachine machine = Program.AddStates(new GameObject("Machine"),
-            NewState("A", null, "", new MinMaxRange(0.0f), false), b, NewState("C", null, "", new MinMaxRange(0.0f), false));
+        AnimStateMachine machine = Program.AddStates(new GameObject("Machine"), a, b, NewState("C", null, "", new MinMaxRange(0.0f), false));
         List<string> calls = new List<string>();
         machine.SetDelegateOnEnterState((id, name) => calls.Add("enter from " + name));
         machine.SetDelegateOnExitState((id, name) => calls.Add("exit to " + name + " in " + machine.GetStateName()));
@@ -65,6 +66,9 @@ public class StateMachineTests : GameTest
         machine.SetDelegateUpdateState((id, name) => calls.Add("update " + name));
         Run("1");
 
+        // The first state keeps to its mask too.
+        machine.SetState("C");
+        Assert.Equal("A", machine.GetStateName());
         machine.SetState("B");
         machine.SetState("A");
         Assert.Equal("B", machine.GetStateName());
@@ -158,6 +162,9 @@ public class MenuStateMachineTests : GameTest
         menu.m_backState = "Intro";
         MenuState timedBack = Add("Timed", 0.0f, "");
         timedBack.m_backTransitionOnTime = 0.25f;
+        timedBack.m_transitionOnInput = true;
+        timedBack.m_backTransitionOnInput = true;
+        Add("Last", 0.0f, "");
         Run("1");
         Assert.Equal("Intro", m_machine.GetStateName());
         Run("16");
@@ -174,11 +181,13 @@ public class MenuStateMachineTests : GameTest
         Assert.Equal("Intro", m_machine.GetStateName());
         Assert.Equal(new List<string> { "to Intro", "to Menu", "from Intro", "to Timed", "from Menu", "to Menu", "from Timed", "to Intro", "from Menu" }, m_calls);
 
-        // A gamepad used last is read through its buttons; an assigned player through theirs.
+        // A gamepad used last is read through its buttons, a press at a time; an assigned player
+        // through theirs.
         m_machine.SetState("Menu");
-        Run("1 pad2.Action1");
+        Run("3 pad2.Action1");
         Assert.Equal("Timed", m_machine.GetStateName());
-        m_machine.SetState("Menu");
+        Run("3 pad2.Action2");
+        Assert.Equal("Menu", m_machine.GetStateName());
         SystemPlayers.GetPlayer(0).AssignController(InControl.InputManager.Devices[1]);
         m_machine.SetPlayerId(0);
         Run("1", "1 pad2.Action2", "1 pad1.Action2");
