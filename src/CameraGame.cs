@@ -190,25 +190,25 @@ public class CameraGame : MonoBehaviour
         Vector3 minZoomIn = camera.WorldToViewportPoint(min - Vector3.one * zoomInRadius);
         Vector3 maxZoomIn = camera.WorldToViewportPoint(max + Vector3.one * zoomInRadius);
 
-        zoomIn = (minZoomOut.x < 0.0f || maxZoomOut.x > 1.0f) || (minZoomOut.y < 0.0f || maxZoomOut.y > 1.0f);
-        zoomOut = minZoomIn.x > 0.0f && maxZoomIn.x < 1.0f && (minZoomIn.y > 0.0f && maxZoomIn.y < 1.0f);
+        zoomOut = (minZoomOut.x < 0.0f || maxZoomOut.x > 1.0f) || (minZoomOut.y < 0.0f || maxZoomOut.y > 1.0f);
+        zoomIn = minZoomIn.x > 0.0f && maxZoomIn.x < 1.0f && (minZoomIn.y > 0.0f && maxZoomIn.y < 1.0f);
 
-        if (zoomIn)
+        if (zoomOut)
         {
             // A larger orthographicSize shows more of the world, so this branch widens the view.
             camera.orthographicSize += (replaying ? m_zoomSpeedReplay : m_zoomSpeed) * Time.deltaTime;
         }
-        else if (zoomOut)
+        else if (zoomIn)
         {
             camera.orthographicSize -= (replaying ? m_zoomSpeedReplay : m_zoomSpeed) * Time.deltaTime;
         }
 
         m_targetPosition = cameraTarget;
 
-        Transform t1 = transform;
+        Transform cameraTransform = transform;
         
         // Contextualise so interpolation works with the shake offset.
-        Vector2 p = t1.position;
+        Vector2 p = cameraTransform.position;
         // Last frame's shake is removed first, so smoothing follows the unshaken position and
         // shake never builds up.
         p -= m_prevShakeOffset;
@@ -220,7 +220,7 @@ public class CameraGame : MonoBehaviour
         newP += shakeOffset;
         m_prevShakeOffset = shakeOffset;
 
-        t1.position = new Vector3(newP.x, newP.y, cameraTarget.z);
+        cameraTransform.position = new Vector3(newP.x, newP.y, cameraTarget.z);
     }
 
     /// <summary>
