@@ -433,19 +433,19 @@ public class Mech : MonoBehaviour
         for (int i = 0; i < m_wheels.Count && i < m_wheelVisuals.Count; i++)
         {
             WheelCollider wheel = m_wheels[i];
-            Transform wheelCollider = wheel.transform;
+            Transform wheelTransform = wheel.transform;
             Transform visual = m_wheelVisuals[i];
 
-			Vector3 right = wheelCollider.rotation*Vector3.down;
+			Vector3 down = wheelTransform.rotation*Vector3.down;
 			RaycastHit hit;
 			int mask = 1 << LayerMask.NameToLayer ("Ground");
 			float dist = wheel.suspensionDistance + wheel.radius;
-			if (Physics.Raycast(wheelCollider.position, right, out hit, dist, mask)) 
+			if (Physics.Raycast(wheelTransform.position, down, out hit, dist, mask)) 
 			{
 				dist = hit.distance;
 			}
 			dist -= wheel.radius;
-            visual.position = wheelCollider.position + right*dist;
+            visual.position = wheelTransform.position + down*dist;
 			visual.RotateAround(Vector3.back, wheel.rpm * Time.fixedDeltaTime / 6);
         }
 
@@ -473,15 +473,13 @@ public class Mech : MonoBehaviour
 			// The feet assume m_wheels and m_wheelVisuals hold at least two entries, with index 0
 			// on the left and index 1 on the right.
 			m_legFootLeft.transform.RotateAround(Vector3.back, m_wheels[0].rpm * Time.fixedDeltaTime / 6);
-			Vector3 offset = new Vector3(0.0f, 0.0f, 0.0f);
-			m_legFootLeft.transform.position = new Vector3(m_wheelVisuals[0].position.x, m_wheelVisuals[0].position.y, m_legFootLeft.transform.position.z) + offset;
+			m_legFootLeft.transform.position = new Vector3(m_wheelVisuals[0].position.x, m_wheelVisuals[0].position.y, m_legFootLeft.transform.position.z);
 		}
 		
 		if(m_legFootRight)
 		{
 			m_legFootRight.transform.RotateAround(Vector3.back, m_wheels[1].rpm * Time.fixedDeltaTime / 6);
-			Vector3 offset = new Vector3(0.0f, 0.0f, 0.0f);
-			m_legFootRight.transform.position = new Vector3(m_wheelVisuals[1].position.x, m_wheelVisuals[1].position.y, m_legFootRight.transform.position.z) + offset;
+			m_legFootRight.transform.position = new Vector3(m_wheelVisuals[1].position.x, m_wheelVisuals[1].position.y, m_legFootRight.transform.position.z);
 		}
 		
 		m_body.AddForce(thrustVector, ForceMode.Acceleration);
