@@ -335,7 +335,7 @@ public class PlayerWelvavel : MonoBehaviour
 		m_onGround = false;
 		float groundDist = 0.0f;
 		RaycastHit groundHit = new RaycastHit();
-		RaycastHit hit = new RaycastHit();
+		RaycastHit hit1 = new RaycastHit();
 		RaycastHit hit2 = new RaycastHit();
 
 		// Rays start 0.75 above the feet, so the total length covers that offset plus m_rayLength
@@ -347,19 +347,19 @@ public class PlayerWelvavel : MonoBehaviour
 		// Raycast from feel to the ground
 		Debug.DrawRay(startPos + (Vector3)m_footRayStart1, Vector3.down * fullRayLen, Color.red);
 		Debug.DrawRay(startPos + (Vector3)m_footRayStart2, Vector3.down * fullRayLen, Color.red);
-		bool hit1 = Physics.Raycast(startPos + (Vector3)m_footRayStart1, Vector3.down, out hit, fullRayLen, MASK_PLAYER_COLLIDE);
-		bool hit2b = Physics.Raycast(startPos + (Vector3)m_footRayStart2, Vector3.down, out hit2, fullRayLen, MASK_PLAYER_COLLIDE);
+		bool hasHit1 = Physics.Raycast(startPos + (Vector3)m_footRayStart1, Vector3.down, out hit1, fullRayLen, MASK_PLAYER_COLLIDE);
+		bool hasHit2 = Physics.Raycast(startPos + (Vector3)m_footRayStart2, Vector3.down, out hit2, fullRayLen, MASK_PLAYER_COLLIDE);
 
 		Vector3 rayStart = Vector2.zero;
 
-		if (hit1 || hit2b)
+		if (hasHit1 || hasHit2)
 		{
-			if (hit1 && hit2b)
+			if (hasHit1 && hasHit2)
 			{
 				// Both rays hit, select closest
-				if (hit.distance < hit2.distance)
+				if (hit1.distance < hit2.distance)
 				{
-					groundHit = hit;
+					groundHit = hit1;
 					rayStart = m_footRayStart1;
 				}
 				else
@@ -368,9 +368,9 @@ public class PlayerWelvavel : MonoBehaviour
 					rayStart = m_footRayStart2;
 				}
 			}
-			else if (hit1)
+			else if (hasHit1)
 			{
-				groundHit = hit;
+				groundHit = hit1;
 				rayStart = m_footRayStart1;
 			}
 			else
@@ -480,7 +480,7 @@ public class PlayerWelvavel : MonoBehaviour
 			}
 			else
 			{
-				m_wallVelocity = (Vector2)Vector3.zero;
+				m_wallVelocity = Vector2.zero;
 			}
 
 			return true;
@@ -668,7 +668,7 @@ public class PlayerWelvavel : MonoBehaviour
 				{
 					// A wall jump takes the wall's velocity as carried ground velocity, which then
 					// decays in the air.
-					m_groundVelocity = (Vector3)m_wallVelocity;
+					m_groundVelocity = m_wallVelocity;
 					velocity.y = jumpStrength;
 				}
 			}
