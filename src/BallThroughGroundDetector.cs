@@ -28,8 +28,8 @@ public class BallThroughGroundDetector : MonoBehaviour
         if (other.gameObject.layer == 12)
         {
             Transform t = transform.parent;
-            Vector2 dirToOrigin = (new Vector2(0.0f, 50.0f) - (Vector2)t.position).normalized;
-            t.position = t.position + (dirToOrigin * m_distMult).WithZ(0.0f);
+            Vector2 pushDirection = (new Vector2(0.0f, 50.0f) - (Vector2)t.position).normalized;
+            t.position = t.position + (pushDirection * m_distMult).WithZ(0.0f);
 
             m_distMult += Time.fixedDeltaTime * 5.0f;
         }

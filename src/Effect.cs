@@ -152,7 +152,7 @@ public class Effect : MonoBehaviour
         exSpriteAnimClip animClip = null;
         // True within [-91, 91], the half facing +x. It decides whether back and front clips
         // mirror vertically.
-        bool bVerticalFlipped = ((angle >= -91.0f) && (angle <= 91.0f));
+        bool bFacingRight = ((angle >= -91.0f) && (angle <= 91.0f));
         bool bHFlipped = false;
         bool bVFlipped = false;
         bool bIsHFlipped = false;
@@ -196,7 +196,7 @@ public class Effect : MonoBehaviour
             {
                 animClip = m_animationBack;
 
-                if (!bVerticalFlipped)
+                if (!bFacingRight)
                 {
                     bVFlipped = true;
                 }
@@ -205,7 +205,7 @@ public class Effect : MonoBehaviour
             }
             else
             {
-                if (bVerticalFlipped)
+                if (bFacingRight)
                 {
                     if (m_animationDefault || !bHasSomeAnimation)
                     {
@@ -254,7 +254,7 @@ public class Effect : MonoBehaviour
             {
                 animClip = m_animationFront;
 
-                if (!bVerticalFlipped)
+                if (!bFacingRight)
                 {
                     bVFlipped = true;
                 }
@@ -263,7 +263,7 @@ public class Effect : MonoBehaviour
             }
             else
             {
-                if (bVerticalFlipped)
+                if (bFacingRight)
                 {
                     if (m_animationDefault || !bHasSomeAnimation)
                     {

@@ -97,14 +97,13 @@ public class MenuMain : MonoBehaviour
             float t = Time.time + 7.601f;
             float t0 = t - Time.deltaTime;
 
-            // Despite its name this is the period in seconds. m_bounceFreq = 2 gives a hop every
-            // 0.5 s.
-            float freq = 1.0f / m_bounceFreq;
+            // The period in seconds: m_bounceFreq = 2 gives a hop every 0.5 s.
+            float period = 1.0f / m_bounceFreq;
 
             // Repeat wraps back to a smaller value when a period boundary falls inside this frame.
             // That is the only moment the bounce target moves on, so the selector finishes each
             // hop before heading for a new item.
-            if (Mathf.Repeat(t0, freq) > Mathf.Repeat(t, freq))
+            if (Mathf.Repeat(t0, period) > Mathf.Repeat(t, period))
             {
                 m_bounceTargetPrev = m_bounceTarget;
                 m_bounceTarget = m_selectedItem;
@@ -116,7 +115,7 @@ public class MenuMain : MonoBehaviour
 
             // The lerp fraction runs 0 to 1 over one period. The sin term's zero crossings line up
             // with the period ends, so the selector touches down exactly on an item.
-            Vector2 pos = Vector2.Lerp(posFrom, posTo, Mathf.Repeat(t, freq) / freq);
+            Vector2 pos = Vector2.Lerp(posFrom, posTo, Mathf.Repeat(t, period) / period);
             // Subtracted, so the selector dips below the bounce point by up to m_bounceMag. It
             // never rises above it.
             pos -= Vector2.up * (m_bounceMag * Mathf.Abs(Mathf.Sin(m_bounceFreq * Mathf.PI * t)));

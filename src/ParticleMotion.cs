@@ -73,7 +73,7 @@ public class ParticleMotion : MonoBehaviour
 
 				// Each drop steps exactly m_lastDropDist along the path, so spacing stays even
 				// however far the projectile moved this frame.
-				m_lastDropPos = m_lastDropPos + (Vector2)( (Vector2)transform.position - m_lastDropPos ).normalized * m_lastDropDist;
+				m_lastDropPos = m_lastDropPos + ( (Vector2)transform.position - m_lastDropPos ).normalized * m_lastDropDist;
 
 				Vector3 pos = m_lastDropPos;
 				pos.z += 10;

@@ -304,7 +304,7 @@ public class SystemPlayers : Singleton<SystemPlayers>
             InputDevice device = InputManager.Devices[i];
             bool assign = false;
 
-            int device_id = -1;
+            int sharedControllerId = -1;
 
             // With sharing on, a bumper claims one half. The left bumper is checked first, so
             // pressing both bumpers in one frame claims only the left half.
@@ -313,12 +313,12 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
                 if(!GetInputAssigned(device, 0) && device.LeftBumper.WasPressed)
                 {
-                    device_id = 0; // left-side control.
+                    sharedControllerId = 0; // left-side control.
                     assign = true;
                 }
                 if(!assign && !GetInputAssigned(device, 1) && device.RightBumper.WasPressed)
                 {
-                    device_id = 1; // right-side control;
+                    sharedControllerId = 1; // right-side control;
                     assign = true;
                 }
             }
@@ -326,7 +326,7 @@ public class SystemPlayers : Singleton<SystemPlayers>
             // Action1 or Action2 claims the whole device only when no part of it is already taken.
             if(!assign && !GetInputAssigned(device) && ( device.Action1.WasPressed || device.Action2.WasPressed ))
             {
-                device_id = -1;
+                sharedControllerId = -1;
                 assign = true;
             }
 
@@ -341,7 +341,7 @@ public class SystemPlayers : Singleton<SystemPlayers>
                     if(player == null)
                         break;
 
-                    AssignPlayer( player.GetPlayerId(), device, device_id );
+                    AssignPlayer( player.GetPlayerId(), device, sharedControllerId );
                 }
                 else if(SystemMain.GetSharedControllerSetting() == eSharedControllerSetting.ForceOppositeTeam)
                 {
